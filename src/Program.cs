@@ -8,6 +8,8 @@ namespace GARRAVIA.CS.VLOG.SST.GDI
     {
         static void Main(string[] args)
         {
+            System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
+
             //args[0]  = the Kz-Firma of the actual P21-Client
             //args[1]  = the Belegtyp ('A' / 'E' / 'L') -> in case or Kundenliste 'SI'
             //args[2]  = the Belegart ('AU' / 'AB' / 'RE' / 'GU' / 'RG' / 'WA' / 'GS' / 'WE') - comment line is 'KL'

@@ -1,0 +1,7 @@
+namespace GARRAVIA.Log
+{
+    public enum ELogLevel
+    {
+        Error
+    }
+}
