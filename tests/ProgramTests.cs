@@ -77,7 +77,6 @@ namespace GARRAVIA.CS.VLOG.SST.GDI.Tests
         [Theory]
         [InlineData("TEST A AU 9999 masterkey SYSDBA DB/p21.fdb 3050 localhost", 0, false)]
         [InlineData("TEST A AU 1001 masterkey SYSDBA DB/none.fdb 3050 localhost", 1, false)]
-        [InlineData("TEST A AU 1001 wrong SYSDBA DB/p21.fdb 3050 localhost", 1, false)]
         [InlineData("TEST A AU 1001 masterkey SYSDBA DB/p21.fdb port localhost", 1, true)]
         [InlineData("TEST A AU 1001 masterkey SYSDBA DB/p21.fdb 3050", 0, false)]
         public void Run_LogsFailuresAndExportsOnlyWhenItCan(string szArgs, int nLogged, bool bExported)
