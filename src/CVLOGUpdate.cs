@@ -29,21 +29,25 @@ namespace GARRAVIA.CS.VLOG.SST.GDI
             {
                 otConnection.Open();
 
+                FbCommand otCommand = new FbCommand(string.Empty, otConnection);
+                string szColumns = "MANDANT";
+                string szValues = "@MANDANT";
+                otCommand.Parameters.AddWithValue("@MANDANT", szMANDANT);
+
+                foreach (DataColumn otColumn in otTable.Columns)
+                {
+                    szColumns += ", " + otColumn.ColumnName;
+                    szValues += ", @" + otColumn.ColumnName;
+                    otCommand.Parameters.AddWithValue("@" + otColumn.ColumnName, null);
+                }
+
+                otCommand.CommandText = "INSERT INTO " + szTable + " (" + szColumns + ") VALUES (" + szValues + ")";
+
                 foreach (DataRow otRow in otTable.Rows)
                 {
-                    FbCommand otCommand = new FbCommand(string.Empty, otConnection);
-                    string szColumns = "MANDANT";
-                    string szValues = "@MANDANT";
-                    otCommand.Parameters.AddWithValue("@MANDANT", szMANDANT);
-
                     foreach (DataColumn otColumn in otTable.Columns)
-                    {
-                        szColumns += ", " + otColumn.ColumnName;
-                        szValues += ", @" + otColumn.ColumnName;
-                        otCommand.Parameters.AddWithValue("@" + otColumn.ColumnName, otRow[otColumn]);
-                    }
+                        otCommand.Parameters["@" + otColumn.ColumnName].Value = otRow[otColumn];
 
-                    otCommand.CommandText = "INSERT INTO " + szTable + " (" + szColumns + ") VALUES (" + szValues + ")";
                     otCommand.ExecuteNonQuery();
                 }
             }
