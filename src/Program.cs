@@ -119,6 +119,7 @@ namespace GARRAVIA.CS.VLOG.SST.GDI
             catch (Exception ex)
             {
                 Log(ex);
+                MyConnection.Close();
                 return;
             }
 
@@ -172,6 +173,8 @@ namespace GARRAVIA.CS.VLOG.SST.GDI
                         otVLG = null;
                     }
                 }
+                else
+                    MyConnection.Close();
             }
         }
 
