@@ -15,7 +15,7 @@ namespace GARRAVIA.CS.VLOG.SST.GDI
             //args[2]  = the Belegart ('AU' / 'AB' / 'RE' / 'GU' / 'RG' / 'WA' / 'GS' / 'WE') - comment line is 'KL'
             //args[3]  = the Belegnr of the voucher that will be taken to VisualLog
             //args[4]  = p21-admin-password
-            //args[5]  = p21-user-password
+            //args[5]  = p21-user
             //args[6]  = absolute path of the database-file (*.fdb) (localhost)
             //args[7]  = p21-server port
             //args[8]  = p21-server
@@ -26,7 +26,7 @@ namespace GARRAVIA.CS.VLOG.SST.GDI
             string szMANDANT;
             string szBELEGNR;
             string szP21_ADMIN_PW;
-            string szP21_USR_PW;
+            string szP21_USER;
             string szP21_DB_PATH;
             string szP21_SERVER_PORT;
             string szP21_SERVER;
@@ -36,7 +36,7 @@ namespace GARRAVIA.CS.VLOG.SST.GDI
             szMANDANT = string.Empty;
             szBELEGNR = string.Empty;
             szP21_ADMIN_PW = string.Empty;
-            szP21_USR_PW = string.Empty;
+            szP21_USER = string.Empty;
             szP21_DB_PATH = string.Empty;
             szP21_SERVER_PORT = string.Empty;
             szP21_SERVER = string.Empty;
@@ -51,7 +51,7 @@ namespace GARRAVIA.CS.VLOG.SST.GDI
                     szBELEGART = args[2];
                     szBELEGNR = args[3];
                     szP21_ADMIN_PW = args[4];
-                    szP21_USR_PW = args[5];
+                    szP21_USER = args[5];
                     szP21_DB_PATH = args[6];
                     szP21_SERVER_PORT = args[7];
                     szP21_SERVER = args[8];
@@ -69,7 +69,7 @@ namespace GARRAVIA.CS.VLOG.SST.GDI
             FbConnectionStringBuilder _cp = new FbConnectionStringBuilder();
             _cp.DataSource = szP21_SERVER;
             _cp.Database = szP21_DB_PATH;
-            _cp.UserID = szP21_USR_PW;
+            _cp.UserID = szP21_USER;
             _cp.Password = szP21_ADMIN_PW;
             
             try
