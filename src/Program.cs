@@ -139,7 +139,7 @@ namespace GARRAVIA.CS.VLOG.SST.GDI
 
                         //Set the export-flag for the VisualLog-Exporter
                         FbCommand myFlagCommand = new FbCommand();
-                        myFlagCommand.CommandText = "UPDATE " + "BELEG a SET a.kzvlog = @kzvlog WHERE a.BELEGTYP = @BELEGTYP AND a.BELEGART = @BELEGART AND a.BELEGNR = @BELEGNR";
+                        myFlagCommand.CommandText = "UPDATE BELEG a SET a.kzvlog = @kzvlog WHERE a.BELEGTYP = @BELEGTYP AND a.BELEGART = @BELEGART AND a.BELEGNR = @BELEGNR";
 
                         myFlagCommand.Connection = MyConnection;
                         myFlagCommand.Parameters.Add("@kzvlog", FbDbType.Char);
